@@ -1,0 +1,42 @@
+using System;
+
+namespace ClusterServer
+{
+    public class ClusterManager
+    {
+        public int ID;
+        public string Name;
+        public string IP;
+        public int Enabled;
+
+        public ClusterManager()
+        {
+            ID      = Int32.Parse(Program.Config.Get("Cluster.Id",      "1"));
+            Name    = Program.Config.Get("Cluster.Name",    "Cluster");
+            IP      = Program.Config.Get("Cluster.Ip",      "127.0.0.1");
+            Enabled = Int32.Parse(Program.Config.Get("Cluster.Enabled", "1"));
+        }
+
+        public void Add()
+        {
+            using (JoltEnvironment.Sql.SqlDatabaseClient MySQL = Program.DatabaseManager.GetClient())
+            {
+                MySQL.AddParameter("id", this.ID);
+                MySQL.AddParameter("name", this.Name);
+                MySQL.AddParameter("ip", this.IP);
+                MySQL.AddParameter("enabled", this.Enabled);
+
+                MySQL.ExecuteQuery("DELETE FROM server_tbl WHERE id=@id;");
+                MySQL.ExecuteQuery("INSERT INTO server_tbl VALUES(-1, @id, @name, @ip, @enabled, 0);");
+            }
+        }
+        public void Remove()
+        {
+            using (JoltEnvironment.Sql.SqlDatabaseClient MySQL = Program.DatabaseManager.GetClient())
+            {
+                MySQL.AddParameter("id", this.ID);
+                MySQL.ExecuteQuery("DELETE FROM server_tbl WHERE id=@id;");
+            }
+        }
+    }
+}
