@@ -12,7 +12,7 @@ namespace Shared
     public class DataPacket
     {
         public const byte Mark = 0x5E;
-        public const int HeaderSize = 13;
+        private const int HeaderSize = 13;
 
         public byte[] Buffer;
         public int Size;
