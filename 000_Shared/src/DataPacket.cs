@@ -59,20 +59,25 @@ namespace Shared
         }
 
         /// <summary>
-        /// Cuts one receive buffer into its packets, stopping at the zero padding after the last;
-        /// a packet cut off by the buffer's end is returned as far as it goes.
+        /// Cuts the Count bytes of one receive into its packets. A packet cut off by their end is
+        /// returned as far as it goes; a receive that doesn't begin with the mark holds the rest of
+        /// such a packet and comes whole as one piece.
         /// </summary>
-        public static DataPacket[] SplitNaglePackets(byte[] Buffer)
+        public static DataPacket[] SplitNaglePackets(byte[] Buffer, int Count)
         {
             List<DataPacket> Packets = new List<DataPacket>();
             int Offset = 0;
 
-            while (Offset < Buffer.Length && Buffer[Offset] == Mark)
+            while (Offset < Count && (Offset == 0 || Buffer[Offset] == Mark))
             {
-                long Length = HeaderSize;
-                if (Offset + 9 <= Buffer.Length) Length += BitConverter.ToInt32(Buffer, Offset + 5);
+                long Length = Count;
+                if (Buffer[Offset] == Mark)
+                {
+                    Length = HeaderSize;
+                    if (Offset + 9 <= Count) Length += BitConverter.ToInt32(Buffer, Offset + 5);
+                }
 
-                int Size = (int)Math.Clamp(Length, 1, Buffer.Length - Offset);
+                int Size = (int)Math.Clamp(Length, 1, Count - Offset);
                 byte[] Packet = new byte[Size];
                 Array.Copy(Buffer, Offset, Packet, 0, Size);
 

@@ -30,7 +30,15 @@ namespace ClusterServer
             this.ClientSocket = ClientSocket;
             this.SessionKey   = Program.SessionManager.Generate();
 
-            this.SendSessionKey();
+            try
+            {
+                this.SendSessionKey();
+            }
+            catch
+            {
+                this.Destruct("Failed to send the session key.");
+                throw;
+            }
         }
 
         void SendError(int MessageID)
@@ -149,11 +157,11 @@ namespace ClusterServer
                 if (this.ClientSocket.Connected)
                 {
                     this.ClientSocket.Disconnect(false);
-                    this.ClientSocket.Close();
                 }
             }
             finally
             {
+                this.ClientSocket.Close();
                 this.Write(Reason);
                 Program.SessionManager.Destroy(this.SessionKey);
                 Program.ClientManager.DeleteClient(this);
@@ -167,8 +175,9 @@ namespace ClusterServer
             {
                 byte[] NewBuffer = new byte[this.Remains.Length + Packet.Buffer.Length];
                 Array.Copy(this.Remains, 0, NewBuffer, 0, this.Remains.Length);
-                Array.Copy(Packet.Buffer, 0, NewBuffer, 0, Packet.Buffer.Length);
+                Array.Copy(Packet.Buffer, 0, NewBuffer, this.Remains.Length, Packet.Buffer.Length);
 
+                Packet = new DataPacket(NewBuffer);
                 this.Remains = null;
             }
 

@@ -47,15 +47,19 @@ namespace ClusterServer
         }
         public void HandleConnection(IAsyncResult Result)
         {
+            Socket ClientSocket = null;
             try
             {
-                Socket ClientSocket = Program.Network.Listener.EndAcceptSocket(Result);
+                ClientSocket = Program.Network.Listener.EndAcceptSocket(Result);
                 Program.Network.Standby();
                 Program.ClientManager.AddClient(new Client(ClientSocket));
             }
             catch (Exception E)
             {
                 Program.Logger.Write(LogType.ERROR, "Failed to handle client: {0}", E.Message);
+
+                //A failed accept still waits for the next client; a stopped listener doesn't.
+                if (ClientSocket == null && E is SocketException) Program.Network.Standby();
             }
         }
         void HandlerProcess()
@@ -89,9 +93,10 @@ namespace ClusterServer
                     while (Pool.Count > 0)
                     {
                         byte[] Buffer = new byte[1500];
+                        int Received = 0;
                         try
                         {
-                            if (Pool[0].ClientSocket.Receive(Buffer) < 1)
+                            if ((Received = Pool[0].ClientSocket.Receive(Buffer)) < 1)
                             {
                                 throw new Exception("Disconnect");
                             }
@@ -110,10 +115,17 @@ namespace ClusterServer
                             }
                         }
 
-                        DataPacket[] Packets = DataPacket.SplitNaglePackets(Buffer);
+                        DataPacket[] Packets = DataPacket.SplitNaglePackets(Buffer, Received);
                         for (int I = 0; I < Packets.Length; I++)
                         {
-                            Pool[0].HandlePacket(Packets[I]);
+                            try
+                            {
+                                Pool[0].HandlePacket(Packets[I]);
+                            }
+                            catch (Exception e)
+                            {
+                                Program.Logger.Crash(e);
+                            }
                         }
 
                         Pool[0].IsBusy = false;

@@ -59,7 +59,7 @@ namespace ClusterServer
             {
                 Logger.Write(LogType.CRITICAL, "Failed to initialize core.");
                 Logger.Crash(E);
-                Environment.Exit(0);
+                Environment.Exit(1);
             }
 
             Console.WriteLine();

@@ -13,8 +13,8 @@ namespace WorldServer
     public class Client
     {
         /// <summary>
-        /// Offset where the 4-byte message code starts, so packets shorter than this cannot be
-        /// dispatched.
+        /// Offset where the 4-byte message code starts, so packets that end before the code's last
+        /// byte cannot be dispatched.
         /// </summary>
         private const int HeaderPoint = 17;
 
@@ -44,7 +44,15 @@ namespace WorldServer
             SessionKey = Program.SessionManager.Generate();
             // The key is sent straight after accept, so clients can build verified headers right
             // away.
-            SendSessionKey();
+            try
+            {
+                SendSessionKey();
+            }
+            catch
+            {
+                Destruct("Failed to send the session key.");
+                throw;
+            }
         }
 
         /* Disconnects the client and releases its session. */
@@ -55,11 +63,12 @@ namespace WorldServer
                 if (ClientSocket.Connected)
                 {
                     ClientSocket.Disconnect(false);
-                    ClientSocket.Close();
                 }
             }
             finally
             {
+                ClientSocket.Close();
+
                 /* Kick information... */
                 Write(Reason);
 
@@ -115,10 +124,11 @@ namespace WorldServer
                 byte[] Buffer = new byte[Remains.Length + Packet.Buffer.Length];
 
                 Array.Copy(Remains, 0, Buffer, 0, Remains.Length);
-                Array.Copy(Packet.Buffer, 0, Buffer, 0, Packet.Buffer.Length);
+                Array.Copy(Packet.Buffer, 0, Buffer, Remains.Length, Packet.Buffer.Length);
+                Packet = new DataPacket(Buffer);
                 Remains = null;
             }
-            else if (Packet.Size < HeaderPoint)
+            else if (Packet.Size < HeaderPoint + 4)
             {
                 Destruct("Invalid packet length.");
                 return;

@@ -59,11 +59,13 @@ namespace WorldServer
         /* Handles socket connections for clients. */
         public void HandleConnection(IAsyncResult Result)
         {
+            Socket ClientSocket = null;
+
             try
             {
                 // Standby is called right after accepting so the listener keeps taking further
                 // connections.
-                Socket ClientSocket = Program.Network.Listener.EndAcceptSocket(Result);
+                ClientSocket = Program.Network.Listener.EndAcceptSocket(Result);
                 Program.Network.Standby();
 
                 // The Client constructor sends the session key before the client is added to the
@@ -73,6 +75,10 @@ namespace WorldServer
             catch (Exception e)
             {
                 Program.Logger.Write(LogType.Debug, "Failed to handle client: {0}", e.Message);
+
+                /* A failed accept still waits for the next client; a stopped listener doesn't. */
+                if (ClientSocket == null && e is SocketException)
+                    Program.Network.Standby();
             }
         }
 
@@ -117,11 +123,12 @@ namespace WorldServer
                         // At most 1500 bytes are read per poll; longer data arrives in later
                         // reads.
                         byte[] Buffer = new byte[1500];
+                        int Received = 0;
 
                         try
                         {
                             /* If disconnected, throw exception to trigger disconnect! */
-                            if (ClientCheck[0].ClientSocket.Receive(Buffer) < 1)
+                            if ((Received = ClientCheck[0].ClientSocket.Receive(Buffer)) < 1)
                             {
                                 // A zero-byte receive means the peer closed, and this message
                                 // selects the disconnect branch below.
@@ -140,16 +147,24 @@ namespace WorldServer
                             }
                             else
                             {
-                                // After other receive errors the buffer, possibly empty, is still
-                                // split and handled.
+                                // After other receive errors nothing was received, so no packet
+                                // is handled.
                                 Program.Logger.Write(LogType.Debug, "Failed to receive packet: {0}", e.Message);
                             }
                         }
 
-                        DataPacket[] PacketGroup = DataPacket.SplitNaglePackets(Buffer);
+                        DataPacket[] PacketGroup = DataPacket.SplitNaglePackets(Buffer, Received);
                         for (int i = 0; i < PacketGroup.Length; i++)
                         {
-                            ClientCheck[0].HandlePacket(PacketGroup[i]);
+                            /* A packet that fails is logged, and the client is read again. */
+                            try
+                            {
+                                ClientCheck[0].HandlePacket(PacketGroup[i]);
+                            }
+                            catch (Exception e)
+                            {
+                                Program.Logger.Crash(e);
+                            }
                         }
 
                         // Clearing IsBusy lets any handler thread poll this client again.

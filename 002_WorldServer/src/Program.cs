@@ -71,8 +71,7 @@ namespace WorldServer
                 Logger.Write(LogType.Error, "Failed to initialize core.");
                 Logger.Crash(e);
 
-                // Exits with code 0 even on failure, so the exit code does not signal the error.
-                Environment.Exit(0);
+                Environment.Exit(1);
             }
 
             Console.WriteLine();

@@ -178,6 +178,11 @@ namespace Games.Tests
                 Assert.Equal(MessageHeaders.ERROR_DUPLICATE_SLOT, ReadError(Client));
                 Create(Client, Account, 1, Name);
                 Assert.Equal(MessageHeaders.ERROR_CHARACTER_EXISTS, ReadError(Client));
+
+                // Longer than the name column: the insert fails, and the client is still served.
+                Create(Client, Account, 1, new string('A', 40));
+                Client.Send(MessageHeaders.IN_PING, W => W.Write(7));
+                Client.Receive(MessageHeaders.OUT_PONG);
             }
         }
 
@@ -222,6 +227,8 @@ namespace Games.Tests
                 Assert.Equal(7, Pong.ReadInt32());
                 long Now = DateTimeOffset.UtcNow.ToUnixTimeMilliseconds();
                 Assert.InRange(Pong.ReadInt64(), Now - 60000, Now + 1000);
+                Client.Send(MessageHeaders.IN_PING, W => W.Write(7), Cut: 15);
+                Client.Receive(MessageHeaders.OUT_PONG);
 
                 Client.Send(MessageHeaders.IN_PING_UNKNOWN, W => W.Write(0));
                 Assert.Equal(16, Client.Receive(0x11).ReadBytes(16).Length);

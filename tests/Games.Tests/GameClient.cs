@@ -3,6 +3,7 @@ using System.IO;
 using System.IO.Hashing;
 using System.Net.Sockets;
 using System.Text;
+using System.Threading;
 using Xunit;
 
 namespace Games.Tests
@@ -57,9 +58,18 @@ namespace Games.Tests
             return Packet.ToArray();
         }
 
-        public void Send(int MessageID, Action<BinaryWriter> Fields)
+        /// <summary>
+        /// Sends a packet; with Cut, its first Cut bytes and the rest reach the server apart.
+        /// </summary>
+        public void Send(int MessageID, Action<BinaryWriter> Fields, int Cut = 0)
         {
-            this.Socket.Send(Frame(this.SessionKey, Data(MessageID, Fields)));
+            byte[] Packet = Frame(this.SessionKey, Data(MessageID, Fields));
+            if (Cut > 0)
+            {
+                this.Socket.Send(Packet[..Cut]);
+                Thread.Sleep(300);
+            }
+            this.Socket.Send(Packet[Cut..]);
         }
 
         /// <summary>

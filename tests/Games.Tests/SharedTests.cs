@@ -22,14 +22,13 @@ namespace Games.Tests
             byte[] Buffer = new byte[1500];
             Ping.CopyTo(Buffer, 0);
             List.CopyTo(Buffer, Ping.Length);
-            DataPacket[] Packets = DataPacket.SplitNaglePackets(Buffer);
+            DataPacket[] Packets = DataPacket.SplitNaglePackets(Buffer, Ping.Length + List.Length);
             Assert.Equal(2, Packets.Length);
             Assert.Equal(Ping, Packets[0].Buffer);
             Assert.Equal(List, Packets[1].Buffer);
 
-            Assert.Empty(DataPacket.SplitNaglePackets(new byte[1500]));
-
-            DataPacket Cut = Assert.Single(DataPacket.SplitNaglePackets(List.AsSpan(0, List.Length - 2).ToArray()));
+            DataPacket Cut = Assert.Single(DataPacket.SplitNaglePackets(List, List.Length - 2));
+            Assert.Equal(List.Length - 2, Cut.Size);
             Assert.False(Cut.VerifyHeaders(1234));
         }
     }

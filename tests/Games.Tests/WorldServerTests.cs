@@ -36,7 +36,7 @@ namespace Games.Tests
 
     public class WorldServerTests : IClassFixture<WorldServerFixture>
     {
-        private static void Spawn(GameClient Client, string Name, string Username, string Password)
+        private static void Spawn(GameClient Client, string Name, string Username, string Password, int Cut = 0)
         {
             Client.Send(MessageHeaders.IN_SPAWN_PLAYER, W =>
             {
@@ -45,7 +45,7 @@ namespace Games.Tests
                 GameClient.String(W, Username);
                 GameClient.String(W, Password);
                 W.Write(0);
-            });
+            }, Cut);
         }
 
         [Fact]
@@ -84,7 +84,17 @@ namespace Games.Tests
                 }
                 using (GameClient Client = new GameClient(15400))
                 {
+                    Spawn(Client, Name, Account.Username, "wrong", Cut: 40);
+                    Assert.True(Client.Closes(5000));
+                }
+                using (GameClient Client = new GameClient(15400))
+                {
                     Client.Send(MessageHeaders.IN_SPAWN_PLAYER, W => W.Write(new byte[20]));
+                    Assert.True(Client.Closes(5000));
+                }
+                using (GameClient Client = new GameClient(15400))
+                {
+                    Client.Socket.Send(GameClient.Frame(Client.SessionKey, new byte[4]));
                     Assert.True(Client.Closes(5000));
                 }
             }

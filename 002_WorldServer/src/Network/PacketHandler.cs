@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Reflection;
 using System.Collections.Generic;
 
@@ -233,7 +234,10 @@ namespace WorldServer.Network
                     }
                 default:
                     {
-                        if (Operations["OPDEFA"][Header & 0xffff] != null)
+                        // The default table holds several high halves, so the handler's own header
+                        // must match in full.
+                        if (Operations["OPDEFA"][Header & 0xffff] != null
+                            && Operations["OPDEFA"][Header & 0xffff].GetCustomAttributes<HandlesPacket>(false).Any(Handles => Handles.Header == Header))
                         {
                             /* Only one parameter, which is the packet, let's fire it. */
                             Parameters[0] = Packet;
