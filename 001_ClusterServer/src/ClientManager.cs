@@ -16,7 +16,7 @@ namespace ClusterServer
 
         public ClientManager()
         {
-            this.ClientHandlers = new Thread[5];
+            this.ClientHandlers = new Thread[HandlerCount];
 
             try
             {
