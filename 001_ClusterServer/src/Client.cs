@@ -53,7 +53,7 @@ namespace ClusterServer
             SendPacket Packet = new SendPacket();
             Packet.AddInt32(MessageHeaders.OUT_PONG);
             Packet.AddInt32(this.ClientState);
-            Packet.AddInt64((Int64)Tick.ToClientTime(PacketTick));
+            Packet.AddInt64(Tick.ToClientTime(PacketTick));
             Packet.Send(ClientSocket);
         }
         void SendUnknown()
@@ -404,8 +404,7 @@ namespace ClusterServer
                     "@stamina, @dexterity, @intelligence, @pos_x, @pos_y, @pos_z, @hp, @mp, @fp, @fly_level," +
                     "@fly_experience, @pvp, @pk, @disposition, @party, @guild, @pxp1, @pxp2);");
 
-                DataRow CreateRow = null;
-                CreateRow = DbClient.ReadDataRow("SELECT id FROM character_tbl WHERE name=@name AND cluster_id=@cluster_id;");
+                DataRow CreateRow = DbClient.ReadDataRow("SELECT id FROM character_tbl WHERE name=@name AND cluster_id=@cluster_id;");
                 if (CreateRow == null) { this.Destruct("Could not get id from character upon creation."); return; }
                 int CharacterID = (int)CreateRow["id"];
 

@@ -38,7 +38,7 @@ namespace WorldServer
                 throw new Exception();
 
             /* fill up our structure. */
-            World Worlds = new World
+            return new World
             {
                 ParentID = (Int32)WorldRow["parent_id"],
                 WorldID = WorldID,
@@ -47,8 +47,6 @@ namespace WorldServer
                 Enabled = (Int32)WorldRow["enabled"],
                 OnlineLimit = (Int32)WorldRow["online_limit"]
             };
-
-            return Worlds;
         }
     }
 }
