@@ -19,23 +19,23 @@ namespace ClusterServer
 
         public void Add()
         {
-            using (JoltEnvironment.Sql.SqlDatabaseClient MySQL = Program.DatabaseManager.GetClient())
+            using (JoltEnvironment.Sql.SqlDatabaseClient DbClient = Program.DatabaseManager.GetClient())
             {
-                MySQL.AddParameter("id", this.ID);
-                MySQL.AddParameter("name", this.Name);
-                MySQL.AddParameter("ip", this.IP);
-                MySQL.AddParameter("enabled", this.Enabled);
+                DbClient.AddParameter("id", this.ID);
+                DbClient.AddParameter("name", this.Name);
+                DbClient.AddParameter("ip", this.IP);
+                DbClient.AddParameter("enabled", this.Enabled);
 
-                MySQL.ExecuteQuery("DELETE FROM server_tbl WHERE id=@id;");
-                MySQL.ExecuteQuery("INSERT INTO server_tbl VALUES(-1, @id, @name, @ip, @enabled, 0);");
+                DbClient.ExecuteQuery("DELETE FROM server_tbl WHERE id=@id;");
+                DbClient.ExecuteQuery("INSERT INTO server_tbl VALUES(-1, @id, @name, @ip, @enabled, 0);");
             }
         }
         public void Remove()
         {
-            using (JoltEnvironment.Sql.SqlDatabaseClient MySQL = Program.DatabaseManager.GetClient())
+            using (JoltEnvironment.Sql.SqlDatabaseClient DbClient = Program.DatabaseManager.GetClient())
             {
-                MySQL.AddParameter("id", this.ID);
-                MySQL.ExecuteQuery("DELETE FROM server_tbl WHERE id=@id;");
+                DbClient.AddParameter("id", this.ID);
+                DbClient.ExecuteQuery("DELETE FROM server_tbl WHERE id=@id;");
             }
         }
     }
