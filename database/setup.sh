@@ -1,11 +1,11 @@
 #!/usr/bin/env bash
 # Installs MariaDB from Debian's packages when it is missing, starts it when it is not running,
-# creates the database and user that 000_Shared/Configuration/Database.conf names and loads
+# creates the database and user that Shared/Configuration/Database.conf names and loads
 # schema.sql. Runs as root; safe to run again.
 set -euo pipefail
 cd "$(dirname "$0")"
 
-conf() { sed -n "s/^$1=//p" ../000_Shared/Configuration/Database.conf | tr -d '\r'; }
+conf() { sed -n "s/^$1=//p" ../Shared/Configuration/Database.conf | tr -d '\r'; }
 NAME=$(conf Database.Name)
 USERNAME=$(conf Database.Username)
 PASSWORD=$(conf Database.Password)
