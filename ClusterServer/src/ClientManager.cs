@@ -58,8 +58,8 @@ namespace ClusterServer
             {
                 Program.Logger.Write(LogType.ERROR, "Failed to handle client: {0}", E.Message);
 
-                //A failed accept still waits for the next client; a stopped listener doesn't.
-                if (ClientSocket == null && E is SocketException) Program.Network.Standby();
+                //A failed accept still waits for the next client; stopping the listener aborts the accept.
+                if (ClientSocket == null && E is SocketException Failure && Failure.SocketErrorCode != SocketError.OperationAborted) Program.Network.Standby();
             }
         }
         void HandlerProcess()

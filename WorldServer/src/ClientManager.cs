@@ -76,8 +76,8 @@ namespace WorldServer
             {
                 Program.Logger.Write(LogType.Debug, "Failed to handle client: {0}", e.Message);
 
-                /* A failed accept still waits for the next client; a stopped listener doesn't. */
-                if (ClientSocket == null && e is SocketException)
+                /* A failed accept still waits for the next client; stopping the listener aborts the accept. */
+                if (ClientSocket == null && e is SocketException Failure && Failure.SocketErrorCode != SocketError.OperationAborted)
                     Program.Network.Standby();
             }
         }
